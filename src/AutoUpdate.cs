@@ -20,7 +20,7 @@ namespace AutoSmartUpdater
         private delegate void ShowMessageTotalCallback(string str);
         private delegate void ShowMessageFTCallback(string str);
         private string SERVER_ADDRESS = "http://download.example/app40/44/";
-        private string KWAH4_EXE = "KWAH4.exe ";
+        private string KWAH4_EXE = "KWAH4.exe";
 
         string dnldDirectory = Path.Combine(Path.GetTempPath(), "kwah4\\update", "");
         string destDirectory = Application.StartupPath;
@@ -277,7 +277,11 @@ namespace AutoSmartUpdater
 
         private void AutoUpdate_Load(object sender, System.EventArgs e)
         {
-            setPermission();
+            try
+            {
+                setPermission();
+            }
+            catch (PlatformNotSupportedException) { }   // 접근 제어 목록이 없는 플랫폼
             displayFormAs(FormType._SPLASH);
             CreateLogFile();
 
