@@ -771,7 +771,7 @@ namespace AutoSmartUpdater
         {
             if (_downloadThread != null)
             {
-                if(_downloadThread.IsAlive)
+                if(_downloadThread.IsAlive && _downloadThread != Thread.CurrentThread)
                     _downloadThread.Abort();
 
                 _downloadThread = null;
