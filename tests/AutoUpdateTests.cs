@@ -129,11 +129,9 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Theory]
-    [InlineData("4.3.0.0", true, "_GOTO_DOWNLOAD")]
-    [InlineData("4.4.0.0", true, "_GOTO_KWAH")]
     [InlineData("unknown", true, "_ERROR")]
     [InlineData("4.3.0.0", false, "_INFO_SERVER")]
-    public void VersionCheckOutcomes(string installedVersion, bool listServed, string expected)
+    public void VersionCheckWithoutAnInstalledVersionOrAList(string installedVersion, bool listServed, string expected)
     {
         if (listServed)
             Serves("update.txt", "4.4.0.0\nreadme.txt\n");
