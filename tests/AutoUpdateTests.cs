@@ -69,7 +69,6 @@ public class AutoUpdateTests : IDisposable
 
     FieldInfo Field(string name) => typeof(AutoUpdate).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
     void Set(string name, object value) => Field(name).SetValue(form, value);
-    object Get(string name) => Field(name).GetValue(form);
     object Call(string name, params object[] args) =>
         typeof(AutoUpdate).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(form, args);
 
@@ -79,10 +78,13 @@ public class AutoUpdateTests : IDisposable
         File.WriteAllText(Path.Combine(server, file), text);
     }
 
+    void WriteStartIni(string installedVersion) =>
+        File.WriteAllLines(Path.Combine(install, "start.ini"), new[] { address, "update.txt", "main.exe", installedVersion });
+
     // start.ini, then the steps of AutoUpdate_Load up to the version check
     string Check(string installedVersion)
     {
-        File.WriteAllLines(Path.Combine(install, "start.ini"), new[] { address, "update.txt", "main.exe", installedVersion });
+        WriteStartIni(installedVersion);
         Call("ReadINIFile", false);
         Call("prepareNetwork");
         return Call("getUpdateStatus").ToString();
@@ -121,7 +123,7 @@ public class AutoUpdateTests : IDisposable
     public void J2_LoadWithTheNewestVersionInstalledStartsTheMainProgram()
     {
         Serves("update.txt", "4.4.0.0\nreadme.txt\n");
-        File.WriteAllLines(Path.Combine(install, "start.ini"), new[] { address, "update.txt", "main.exe", "4.4.0.0" });
+        WriteStartIni("4.4.0.0");
 
         Call("AutoUpdate_Load", form, EventArgs.Empty);
 
