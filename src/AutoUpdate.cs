@@ -67,6 +67,15 @@ namespace AutoSmartUpdater
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                CloseLogFile(false);
+                try
+                {
+                    restorePermission();
+                }
+                catch (PlatformNotSupportedException) { }   // 접근 제어 목록이 없는 플랫폼
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
@@ -257,12 +266,12 @@ namespace AutoSmartUpdater
 
         private void restorePermission()
         {
-            // Add the FileSystemAccessRule to the security settings.
+            // Remove the FileSystemAccessRule that setPermission added.
             DirectorySecurity dSecurity = Directory.GetAccessControl(destDirectory);
             SecurityIdentifier everyone = new SecurityIdentifier
                                 (WellKnownSidType.WorldSid, null);
 
-            dSecurity.AddAccessRule(
+            dSecurity.RemoveAccessRule(
                              new FileSystemAccessRule(everyone,
                              FileSystemRights.FullControl,
                              InheritanceFlags.ObjectInherit |
@@ -667,6 +676,7 @@ namespace AutoSmartUpdater
 
             m_updateServerObject = new WebClient();
             m_updateServerObject.DownloadProgressChanged += new DownloadProgressChangedEventHandler(m_updateServerObject_DownloadProgressChanged);
+            m_updateServerObject.DownloadFileCompleted += new AsyncCompletedEventHandler(m_updateServerObject_DownloadFileCompleted);
             m_updateServerURL = new Uri(SERVER_ADDRESS);
 
             TotalDownloadProgressBar.Value = 0;
@@ -753,6 +763,7 @@ namespace AutoSmartUpdater
                     Thread.Sleep(100);
 
                     _downloadThread = new Thread(new ThreadStart(DownLoadAndCopyToProgramDirectories));
+                    _downloadThread.IsBackground = true;
                     _downloadThread.Start();
                 }
                 else
@@ -960,10 +971,16 @@ namespace AutoSmartUpdater
         private void m_updateServerObject_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
         {
             ProgressbarFileDownload(e.ProgressPercentage, dnFileName);
-            if (e.ProgressPercentage >= 100)
-            {
+        }
+
+        private void m_updateServerObject_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            if (e.Cancelled)
+                downloadCompltedFlag = _downloadStatus._STOP;
+            else if (e.Error != null)
+                downloadCompltedFlag = _downloadStatus._ERROR;
+            else
                 downloadCompltedFlag = _downloadStatus._COMPLETED;
-            }
         }
 
         #endregion
@@ -1004,7 +1021,7 @@ namespace AutoSmartUpdater
                 }
                 else
                 {
-                    PartialDownloadProgressBar.Value = ((no * 20 < 100) ? no * 20 : PartialDownloadProgressBar.Maximum);
+                    PartialDownloadProgressBar.Value = ((no < 100) ? no : PartialDownloadProgressBar.Maximum);
                 }
 
                 string fileN = fileName;
@@ -1076,7 +1093,7 @@ namespace AutoSmartUpdater
                 ProgressbarFileDownload(0, dnFileName);
                 Uri file = new Uri(SERVER_ADDRESS + dnFileName);
                 string localFile = Path.Combine(dnldDirectory, dnFileName);
-                ProgressBarTotalDownload(j + 1, updateLength, "내려받기현황: ");
+                ProgressBarTotalDownload(j, updateLength, "내려받기현황: ");
 
                 downloadCompltedFlag = _downloadStatus._DOWNLOADING;
 
@@ -1122,7 +1139,7 @@ namespace AutoSmartUpdater
             
             FileInfo[] fInfo= new FileInfo[updateLength+2];
             bool completeFlag = true;
-            for (int i = 1; i < updateLength; i++)
+            for (int i = 0; i < updateLength; i++)
             {
                 string fname = Path.Combine(dnldDirectory, m_downloadFileList[i]);
                 fInfo[i] = new FileInfo(fname);

@@ -55,6 +55,13 @@ public class AutoUpdateTests : IDisposable
             HttpListenerContext context;
             try { context = listener.GetContext(); } catch { return; }
             string file = Path.Combine(server, context.Request.Url.AbsolutePath.TrimStart('/'));
+            if (file.EndsWith("stalled.txt"))
+            {
+                // a download that starts and never finishes
+                context.Response.ContentLength64 = 10;
+                context.Response.OutputStream.Write(new byte[1], 0, 1);
+                continue;
+            }
             if (File.Exists(file))
             {
                 byte[] data = File.ReadAllBytes(file);
@@ -190,13 +197,15 @@ public class AutoUpdateTests : IDisposable
         Assert.False(File.Exists(Path.Combine(install, "_AutoUpdater.exe")));
     }
 
-    [Fact]
-    public void J5_AFileTheServerLacksEndsTheDownloadAfterTheWait()
+    [Theory]
+    [InlineData("missing.txt", "_FAIL")]
+    [InlineData("stalled.txt", "_TIMEOUT")]
+    public void J5_AFileTheServerLacksFailsAndADownloadThatDoesNotFinishTimesOut(string file, string expected)
     {
         Check("4.3.0.0");
 
-        Assert.True(StartDownload("missing.txt").Join(15000));
-        Assert.Equal("_TIMEOUT", downloadResult);
+        Assert.True(StartDownload(file).Join(15000));
+        Assert.Equal(expected, downloadResult);
     }
 
     [Fact]
@@ -204,7 +213,7 @@ public class AutoUpdateTests : IDisposable
     {
         Check("4.3.0.0");
         Call("displayFormAs", Enum.Parse(Field("_fmode").FieldType, "_DOWNLOAD"));
-        Thread downloadThread = StartDownload("missing.txt");
+        Thread downloadThread = StartDownload("stalled.txt");
         Thread.Sleep(1000);
 
         Call("BtnOK_Click", form, EventArgs.Empty);
