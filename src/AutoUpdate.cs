@@ -896,29 +896,27 @@ namespace AutoSmartUpdater
 
         private void updateAutoUpdater()
         {
-            Assembly ass = Assembly.GetEntryAssembly();
-            AssemblyName ane = ass.GetName();
-            Version curVersion = ane.Version;
+            Version curVersion = Assembly.GetEntryAssembly().GetName().Version;
 
-            string aup_filePath = Path.Combine(destDirectory, "_AutoUpdater.exe");
-            string aup_filePath2 = Path.Combine(destDirectory, "AutoUpdater.exe");
-            string aup_filePath3 = Path.Combine(destDirectory, "AutoUpdater.old");
+            string aup_dnFilePath = Path.Combine(destDirectory, "_AutoUpdater.exe");
+            string aup_filePath = Path.Combine(destDirectory, "AutoUpdater.exe");
+            string aup_oldFilePath = Path.Combine(destDirectory, "AutoUpdater.old");
 
             showLogSplash("AutoUpdater 파일버전:" + curVersion);
-            if (File.Exists(aup_filePath2))
+            if (File.Exists(aup_filePath))
             {
-                if (File.Exists(aup_filePath))
+                if (File.Exists(aup_dnFilePath))
                 {
-                    FileVersionInfo fi = FileVersionInfo.GetVersionInfo(aup_filePath);
+                    FileVersionInfo fi = FileVersionInfo.GetVersionInfo(aup_dnFilePath);
                     Version dnVersion = new Version(fi.FileVersion);
                     showLogSplash("다운받은 AutoUpdater 파일버전:" + dnVersion);
                     if (curVersion >= dnVersion)
                     {
                         try
                         {
-                            if (File.Exists(aup_filePath))
+                            if (File.Exists(aup_dnFilePath))
                             {
-                                FileInfo tempF = new FileInfo(aup_filePath);
+                                FileInfo tempF = new FileInfo(aup_dnFilePath);
                                 tempF.IsReadOnly = false;
                                 tempF.Delete();
                             }
@@ -929,15 +927,15 @@ namespace AutoSmartUpdater
                     {
                         try
                         {
-                            if(File.Exists(aup_filePath3) && (File.GetAttributes(aup_filePath3) & FileAttributes.ReadOnly)== FileAttributes.ReadOnly)
-                                File.SetAttributes(aup_filePath3, FileAttributes.Normal);
-                            File.Delete(aup_filePath3);
+                            if(File.Exists(aup_oldFilePath) && (File.GetAttributes(aup_oldFilePath) & FileAttributes.ReadOnly)== FileAttributes.ReadOnly)
+                                File.SetAttributes(aup_oldFilePath, FileAttributes.Normal);
+                            File.Delete(aup_oldFilePath);
                             Thread.Sleep(200);
-                            File.Move(aup_filePath2, aup_filePath3);
+                            File.Move(aup_filePath, aup_oldFilePath);
                             Thread.Sleep(200);
-                            if (File.Exists(aup_filePath2) && (File.GetAttributes(aup_filePath2) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
-                                File.SetAttributes(aup_filePath2, FileAttributes.Normal);
-                            File.Move(aup_filePath, aup_filePath2);
+                            if (File.Exists(aup_filePath) && (File.GetAttributes(aup_filePath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                                File.SetAttributes(aup_filePath, FileAttributes.Normal);
+                            File.Move(aup_dnFilePath, aup_filePath);
                             showLogSplash("AutoUpdater 새버전 설치를 성공하였습니다.");
                         }
                         catch { 
