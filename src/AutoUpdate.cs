@@ -38,7 +38,7 @@ namespace AutoSmartUpdater
         enum DownloadStaus {_NONE=0, _SUCCESS, _STOPPED, _DIRECTORY_ERROR, _FAIL, _TIMEOUT};
         enum FormType { _NONE = 0, _SPLASH, _DOWNLOAD, _COMPLETE };
 
-        private delegate void _progressBarFileDownloadDel(int no, string url);
+        private delegate void _progressBarFileDownloadDel(int no, string fileName);
         private delegate void _progressBarTotalDownloadDel(int n, int max, string msg);
         private delegate void Change2CompleteModeDel();
         private delegate void Change2StopModeDel();
@@ -542,8 +542,8 @@ namespace AutoSmartUpdater
         {
             if (this.InvokeRequired)            // Controll to same thread as Windows Form
             {
-                Change2CompleteModeDel c2cNPD = new Change2CompleteModeDel(Change2CompleteMode);
-                Invoke(c2cNPD);
+                Change2CompleteModeDel dl = new Change2CompleteModeDel(Change2CompleteMode);
+                Invoke(dl);
                 return;
             }
 
@@ -568,8 +568,8 @@ namespace AutoSmartUpdater
 
             if (this.InvokeRequired)            // Controll to same thread as Windows Form
             {
-                Change2StopModeDel c2cNPD = new Change2StopModeDel(Change2StopMode);
-                Invoke(c2cNPD);
+                Change2StopModeDel dl = new Change2StopModeDel(Change2StopMode);
+                Invoke(dl);
                 return;
             }
 
@@ -997,8 +997,7 @@ namespace AutoSmartUpdater
                 }
                 else
                 {
-                    int process = 0;
-                    process = (100 * n / max);
+                    int process = 100 * n / max;
                     TotalDownloadProgressBar.Value = ((process < 100) ? process : TotalDownloadProgressBar.Maximum);
                     showMessageTotal(msg +" "+ process.ToString() + "%");
                 }
