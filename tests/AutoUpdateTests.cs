@@ -116,7 +116,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J1_WithoutStartIniTheLogAndStartIniWithDefaultsAreWritten()
+    public void WithoutStartIniTheLogAndStartIniWithDefaultsAreWritten()
     {
         Call("CreateLogFile");
         Call("ReadINIFile", false);
@@ -127,7 +127,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J2_LoadWithTheNewestVersionInstalledStartsTheMainProgram()
+    public void LoadWithTheNewestVersionInstalledStartsTheMainProgram()
     {
         Serves("update.txt", "4.4.0.0\nreadme.txt\n");
         WriteStartIni("4.4.0.0");
@@ -149,7 +149,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J3_UpdateCopiesTheFilesWritesTheVersionStartsTheMainProgramAndCleansUp()
+    public void UpdateCopiesTheFilesWritesTheVersionStartsTheMainProgramAndCleansUp()
     {
         Serves("update.txt", "4.4.0.0\nreadme.txt\nhelp/help.html\n");
         Serves("readme.txt", "new readme");
@@ -178,7 +178,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J4_ANewerUpdaterReplacesTheRunningOneAndAnOlderOneIsDeleted()
+    public void ANewerUpdaterReplacesTheRunningOneAndAnOlderOneIsDeleted()
     {
         Version running = Assembly.GetEntryAssembly().GetName().Version;
         string updater = Path.Combine(install, "AutoUpdater.exe");
@@ -200,7 +200,7 @@ public class AutoUpdateTests : IDisposable
     [Theory]
     [InlineData("missing.txt", "_FAIL")]
     [InlineData("stalled.txt", "_TIMEOUT")]
-    public void J5_AFileTheServerLacksFailsAndADownloadThatDoesNotFinishTimesOut(string file, string expected)
+    public void AFileTheServerLacksFailsAndADownloadThatDoesNotFinishTimesOut(string file, string expected)
     {
         Check("4.3.0.0");
 
@@ -209,7 +209,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J5_CancelOnTheDownloadScreenStopsTheDownload()
+    public void CancelOnTheDownloadScreenStopsTheDownload()
     {
         Check("4.3.0.0");
         Call("displayFormAs", Enum.Parse(Field("_fmode").FieldType, "_DOWNLOAD"));
@@ -223,7 +223,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J6_VersionNoticeIsFetchedIntoTheInstallationFolderWhereTheServerHasIt()
+    public void VersionNoticeIsFetchedIntoTheInstallationFolderWhereTheServerHasIt()
     {
         Check("4.3.0.0");
         Assert.False((bool)Call("downloadVersionNotice"));
@@ -234,7 +234,7 @@ public class AutoUpdateTests : IDisposable
     }
 
     [Fact]
-    public void J8_OkOnTheCompleteScreenStartsTheMainProgram()
+    public void OkOnTheCompleteScreenStartsTheMainProgram()
     {
         Check("4.3.0.0");
         Set("_fmode", Enum.Parse(Field("_fmode").FieldType, "_COMPLETE"));
